@@ -1282,26 +1282,26 @@ namespace plugins
                         destSerVal.ValorServicos = origSerVal.ValorServicos;
                         destSerVal.ValorDeducoesSpecified = origSerVal.ValorDeducoesSpecified;
                         destSerVal.ValorDeducoes = origSerVal.ValorDeducoes;
-                        destSerVal.ValorPisSpecified = destSerVal.ValorPisSpecified;
-                        destSerVal.ValorPis = destSerVal.ValorPis;
-                        destSerVal.ValorCofinsSpecified = destSerVal.ValorCofinsSpecified;
-                        destSerVal.ValorCofins = destSerVal.ValorCofins;
-                        destSerVal.ValorInssSpecified = destSerVal.ValorInssSpecified;
-                        destSerVal.ValorInss = destSerVal.ValorInss;
-                        destSerVal.ValorIrSpecified = destSerVal.ValorIrSpecified;
-                        destSerVal.ValorIr = destSerVal.ValorIr;
-                        destSerVal.ValorCsllSpecified = destSerVal.ValorCsllSpecified;
-                        destSerVal.ValorCsll = destSerVal.ValorCsll;
-                        destSerVal.OutrasRetencoesSpecified = destSerVal.OutrasRetencoesSpecified;
-                        destSerVal.OutrasRetencoes = destSerVal.OutrasRetencoes;
-                        destSerVal.ValorIssSpecified = destSerVal.ValorIssSpecified;
-                        destSerVal.ValorIss = destSerVal.ValorIss;
-                        destSerVal.AliquotaSpecified = destSerVal.AliquotaSpecified;
-                        destSerVal.Aliquota = destSerVal.Aliquota;
-                        destSerVal.DescontoIncondicionadoSpecified = destSerVal.DescontoIncondicionadoSpecified;
-                        destSerVal.DescontoIncondicionado = destSerVal.DescontoIncondicionado;
-                        destSerVal.DescontoCondicionadoSpecified = destSerVal.DescontoCondicionadoSpecified;
-                        destSerVal.DescontoCondicionado = destSerVal.DescontoCondicionado;
+                        destSerVal.ValorPisSpecified = origSerVal.ValorPisSpecified;
+                        destSerVal.ValorPis = origSerVal.ValorPis;
+                        destSerVal.ValorCofinsSpecified = origSerVal.ValorCofinsSpecified;
+                        destSerVal.ValorCofins = origSerVal.ValorCofins;
+                        destSerVal.ValorInssSpecified = origSerVal.ValorInssSpecified;
+                        destSerVal.ValorInss = origSerVal.ValorInss;
+                        destSerVal.ValorIrSpecified = origSerVal.ValorIrSpecified;
+                        destSerVal.ValorIr = origSerVal.ValorIr;
+                        destSerVal.ValorCsllSpecified = origSerVal.ValorCsllSpecified;
+                        destSerVal.ValorCsll = origSerVal.ValorCsll;
+                        destSerVal.OutrasRetencoesSpecified = origSerVal.OutrasRetencoesSpecified;
+                        destSerVal.OutrasRetencoes = origSerVal.OutrasRetencoes;
+                        destSerVal.ValorIssSpecified = origSerVal.ValorIssSpecified;
+                        destSerVal.ValorIss = origSerVal.ValorIss;
+                        destSerVal.AliquotaSpecified = origSerVal.AliquotaSpecified;
+                        destSerVal.Aliquota = origSerVal.Aliquota;
+                        destSerVal.DescontoIncondicionadoSpecified = origSerVal.DescontoIncondicionadoSpecified;
+                        destSerVal.DescontoIncondicionado = origSerVal.DescontoIncondicionado;
+                        destSerVal.DescontoCondicionadoSpecified = origSerVal.DescontoCondicionadoSpecified;
+                        destSerVal.DescontoCondicionado = origSerVal.DescontoCondicionado;
 
                     }
 
