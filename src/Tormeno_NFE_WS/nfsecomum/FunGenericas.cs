@@ -1,3 +1,4 @@
+using System;
 using System.Configuration;
 
 namespace Funcoes
@@ -6,9 +7,11 @@ namespace Funcoes
     {
         public static bool CarregaParamNumeroNotaPrefeitura(string cnpj)
         {
-            // S: o numero da NFS-e e informado com o ano de emissao na frente
-            string valor = ConfigurationManager.AppSettings["NumeroNotaPrefeitura_" + cnpj];
-            return valor != null && valor.Trim().ToUpper() == "S";
+            // S: o numero da NFS-e e informado com o ano de emissao na frente (appSettings do .config do programa)
+            ExeConfigurationFileMap arquivo = new ExeConfigurationFileMap();
+            arquivo.ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            KeyValueConfigurationElement valor = ConfigurationManager.OpenMappedExeConfiguration(arquivo, ConfigurationUserLevel.None).AppSettings.Settings["NumeroNotaPrefeitura_" + cnpj];
+            return valor != null && valor.Value.Trim().ToUpper() == "S";
         }
     }
 }
