@@ -133,7 +133,7 @@ namespace plugin_supernova_tangua.testes
             string resposta = Executa("ConsultarNfseRps");
 
             Assert.Single(Valores(resposta, "CompNfse"));
-            Assert.Equal(new[] { "20261", "00001" }, Valores(resposta, "Numero"));
+            Assert.Equal(new[] { DateTime.Now.Year + "1", "00001" }, Valores(resposta, "Numero"));
         }
 
         [Fact]
@@ -144,7 +144,7 @@ namespace plugin_supernova_tangua.testes
             string resposta = Executa("ConsultarNfse");
 
             Assert.Equal("ConsultarNfseFaixaResposta", XDocument.Parse(resposta).Root.Name.LocalName);
-            Assert.Equal(new[] { "20261", "00001" }, Valores(resposta, "Numero"));
+            Assert.Equal(new[] { DateTime.Now.Year + "1", "00001" }, Valores(resposta, "Numero"));
         }
 
         [Fact]
