@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using System.Xml.Linq;
 using Xunit;
 
@@ -57,6 +58,16 @@ namespace plugin_supernova_tangua.testes
             return XDocument.Parse(xml).Descendants().Where(e => e.Name.LocalName == nome).Select(e => e.Value).ToArray();
         }
 
+        // O que o plugin registrou no log do integrador durante a acao
+        static string Log(Action acao)
+        {
+            string arquivo = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "nfse_integrador.log");
+            int inicio = File.Exists(arquivo) ? File.ReadAllBytes(arquivo).Length : 0;
+            acao();
+            byte[] log = File.ReadAllBytes(arquivo);
+            return Encoding.UTF8.GetString(log, inicio, log.Length - inicio);
+        }
+
         static X509Certificate2 CriaCertificado()
         {
             string pasta = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
@@ -97,10 +108,11 @@ namespace plugin_supernova_tangua.testes
         [Fact]
         public void EnviarLoteRpsAssinadoEAceito()
         {
-            string resposta = Executa("EnviarLoteRps", CriaCertificado());
+            X509Certificate2 certificado = CriaCertificado();
+            string resposta = null;
+            string log = Log(() => resposta = Executa("EnviarLoteRps", certificado));
 
             Assert.Equal("1", Valores(resposta, "Protocolo").Single());
-            string log = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "nfse_integrador.log"));
             Assert.Contains("<Reference URI=\"#1\">", log);
         }
 

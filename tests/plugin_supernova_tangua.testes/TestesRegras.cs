@@ -103,10 +103,10 @@ namespace plugin_supernova_tangua.testes
         [Fact]
         public void LogOcultaCredenciais()
         {
-            Executa("ConsultarNfseRps");
+            string log = Log(() => Executa("ConsultarNfseRps"));
 
-            string log = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "nfse_integrador.log"));
-            Assert.Contains("<Senha>***</Senha><FraseSecreta>***</FraseSecreta>", log);
+            Assert.Contains("<Senha>***</Senha>", log);
+            Assert.Contains("<FraseSecreta>***</FraseSecreta>", log);
             Assert.DoesNotContain("senha123", log);
             Assert.DoesNotContain("frase-secreta", log);
         }
