@@ -29,7 +29,7 @@ namespace nfsecomum
                 }
 
                 string id = assinado.GetAttribute(atributoId);
-                SignedXmlId signedXml = new SignedXmlId(doc, assinado);
+                SignedXmlId signedXml = new SignedXmlId(doc, assinado, id);
                 signedXml.SigningKey = certificado.PrivateKey;
 
                 Reference reference = new Reference(id.Length > 0 ? "#" + id : "");
@@ -50,20 +50,17 @@ namespace nfsecomum
         class SignedXmlId : SignedXml
         {
             XmlElement elemento;
+            string id;
 
-            public SignedXmlId(XmlDocument doc, XmlElement elemento) : base(doc)
+            public SignedXmlId(XmlDocument doc, XmlElement elemento, string id) : base(doc)
             {
                 this.elemento = elemento;
+                this.id = id;
             }
 
             public override XmlElement GetIdElement(XmlDocument document, string idValue)
             {
-                foreach (XmlAttribute atributo in elemento.Attributes)
-                {
-                    if (atributo.LocalName.ToLower() == "id" && atributo.Value == idValue)
-                        return elemento;
-                }
-                return base.GetIdElement(document, idValue);
+                return idValue == id ? elemento : base.GetIdElement(document, idValue);
             }
         }
     }
