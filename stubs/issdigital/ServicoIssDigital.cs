@@ -166,9 +166,10 @@ namespace issdigital
             }
         }
 
+        // Da ultima assinatura a primeira: cada uma e conferida no documento como estava quando foi feita
         void VerificaAssinaturas(XmlDocument doc)
         {
-            foreach (XmlElement assinatura in doc.GetElementsByTagName("Signature", DSIG))
+            foreach (XmlElement assinatura in doc.GetElementsByTagName("Signature", DSIG).Cast<XmlElement>().Reverse().ToList())
             {
                 SignedXmlTangua signedXml = new SignedXmlTangua(doc, assinatura);
                 signedXml.LoadXml(assinatura);
@@ -183,6 +184,7 @@ namespace issdigital
                 }
                 if (!valida)
                     throw new Recusa("E101", "Assinatura invalida em " + assinatura.ParentNode.LocalName, "Assine a mensagem com o certificado do prestador");
+                assinatura.ParentNode.RemoveChild(assinatura);
             }
         }
 

@@ -111,9 +111,12 @@ namespace plugin_supernova_tangua.testes
             X509Certificate2 certificado = CriaCertificado();
             string resposta = null;
             string log = Log(() => resposta = Executa("EnviarLoteRps", certificado));
+            string sincrono = Executa("EnviarLoteRpsSincrono", certificado);
 
             Assert.Equal("1", Valores(resposta, "Protocolo").Single());
             Assert.Contains("<Reference URI=\"#1\">", log);
+            Assert.Equal("4", Valores(sincrono, "Situacao").Single());
+            Assert.Equal(new[] { "3", "00003" }, Valores(sincrono, "Numero").Take(2));
         }
 
         [Fact]
