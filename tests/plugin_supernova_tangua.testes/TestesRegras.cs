@@ -97,6 +97,7 @@ namespace plugin_supernova_tangua.testes
             Assert.Equal(1, producao.Producao);
             Assert.Equal("998877", homologacao[0].Tomador.IdentificacaoTomador.InscricaoMunicipal);
             Assert.Null(homologacao[1].Tomador.IdentificacaoTomador.InscricaoMunicipal);
+            Assert.False(homologacao[0].Servico.ResponsavelRetencaoSpecified);
             Assert.Equal(new[] { "frase-secreta", "senha123" }, new[] { producao.Prestador.FraseSecreta, producao.Prestador.Senha });
         }
 
@@ -176,8 +177,13 @@ namespace plugin_supernova_tangua.testes
         [Fact]
         public void EnviarLoteRpsSincronoConverteNotaInteira()
         {
+            nfsetipos.BeltaroEnviarLoteRpsEnvio lote = Le<nfsetipos.BeltaroEnviarLoteRpsEnvio>("EnviarLoteRpsSincrono");
+            lote.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.ResponsavelRetencao = 1;
+            lote.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.ResponsavelRetencaoSpecified = true;
+            string resposta = null;
+            plugin.BeltaroEnviarLoteRpsSincrono(lote, url, null, 1, 0, ref resposta);
             nfsetipos.tcInfNfse nota = ((nfsetipos.ConsultarLoteRpsRespostaListaNfse)((nfsetipos.ConsultarLoteRpsResposta)new XmlSerializer(typeof(nfsetipos.ConsultarLoteRpsResposta))
-                .Deserialize(new StringReader(Executa("EnviarLoteRpsSincrono")))).Item).CompNfse[0].Nfse.InfNfse;
+                .Deserialize(new StringReader(resposta))).Item).CompNfse[0].Nfse.InfNfse;
             nfsetipos.tcInfDeclaracaoPrestacaoServico declaracao = nota.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico;
 
             Assert.Equal(new[] { 300.00m, 5.00m, 15.00m, 293.50m }, new[] { nota.ValoresNfse.BaseCalculo, nota.ValoresNfse.Aliquota, nota.ValoresNfse.ValorIss, nota.ValoresNfse.ValorLiquidoNfse });
@@ -186,6 +192,8 @@ namespace plugin_supernova_tangua.testes
             Assert.Equal(new[] { 300.00m, 6.50m, 15.00m }, new[] { declaracao.Servico.Valores.ValorServicos, declaracao.Servico.Valores.ValorPis, declaracao.Servico.Valores.ValorIss });
             Assert.True(declaracao.Servico.Valores.ValorPisSpecified);
             Assert.Equal(620150, declaracao.Servico.CodigoCnae);
+            Assert.True(declaracao.Servico.ResponsavelRetencaoSpecified);
+            Assert.Equal(1, declaracao.Servico.ResponsavelRetencao);
             Assert.Equal("Suporte tecnico mensal", declaracao.Servico.Discriminacao);
             Assert.Equal(CNPJ, declaracao.Prestador.CpfCnpj.Item);
             Assert.Equal(new[] { "12345678909", "Maria da Silva", "24440000" }, new[] { declaracao.Tomador.IdentificacaoTomador.CpfCnpj.Item, declaracao.Tomador.RazaoSocial, declaracao.Tomador.Endereco.Cep });

@@ -105,6 +105,8 @@ namespace nfse_supernova
         public tcValoresDeclaracaoServico Valores;
         public sbyte IssRetido;
         public sbyte ResponsavelRetencao;
+        [XmlIgnore]
+        public bool ResponsavelRetencaoSpecified;
         public string ItemListaServico;
         public string CodigoCnae;
         [XmlIgnore]

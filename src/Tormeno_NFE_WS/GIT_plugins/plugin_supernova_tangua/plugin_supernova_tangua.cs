@@ -758,6 +758,7 @@ namespace plugins
 
                 destSer.IssRetido = origSer.IssRetido;
                 destSer.ResponsavelRetencao = origSer.ResponsavelRetencao;
+                destSer.ResponsavelRetencaoSpecified = origSer.ResponsavelRetencaoSpecified;
                 destSer.ItemListaServico = origSer.ItemListaServico;
                 destSer.CodigoCnaeSpecified = origSer.CodigoCnaeSpecified;
 
@@ -1306,8 +1307,8 @@ namespace plugins
                     }
 
                     destSer.IssRetido = origSer.IssRetido;
-                    destSer.ResponsavelRetencaoSpecified = destSer.ResponsavelRetencaoSpecified;
-                    destSer.ResponsavelRetencao = destSer.ResponsavelRetencao;
+                    destSer.ResponsavelRetencaoSpecified = origSer.ResponsavelRetencaoSpecified;
+                    destSer.ResponsavelRetencao = origSer.ResponsavelRetencao;
                     destSer.ItemListaServico = origSer.ItemListaServico;
                     destSer.CodigoCnaeSpecified = origSer.CodigoCnaeSpecified;
                     destSer.CodigoCnae = (System.Convert.ToInt32(origSer.CodigoCnae));
