@@ -143,7 +143,7 @@ namespace issdigital
                 switch (operacao)
                 {
                     case "RecepcionarLoteRps":
-                        return Texto(new XElement(NS + "EnviarLoteRpsResposta", new XElement(NS + "ListaMensagemRetorno", new XElement(NS + "Codigo", r.Codigo), new XElement(NS + "Mensagem", r.Message), new XElement(NS + "Correcao", r.Correcao))));
+                        return Texto(new XElement(NS + "EnviarLoteRpsResposta", new XElement(NS + "ListaMensagemRetorno", new XElement(NS + "MensagemRetorno", new XElement(NS + "Codigo", r.Codigo), new XElement(NS + "Mensagem", r.Message), new XElement(NS + "Correcao", r.Correcao)))));
                     case "RecepcionarLoteRpsSincrono":
                         return Texto(new XElement(NS + "EnviarLoteRpsSincronoResposta", new XElement(NS + "ListaMensagemRetorno", new XElement(NS + "MensagemRetorno", new XElement(NS + "Codigo", r.Codigo), new XElement(NS + "Mensagem", r.Message), new XElement(NS + "Correcao", r.Correcao)))));
                     case "ConsultarLoteRps":

@@ -137,7 +137,7 @@ namespace plugin_supernova_tangua.testes
             string resposta = Executa("ConsultarLoteRps");
 
             Assert.Equal("4", Valores(resposta, "Situacao").Single());
-            Assert.Equal(new[] { "1", "00001" }, Valores(resposta, "Numero"));
+            Assert.Equal(new[] { "1", "00001", "2", "00002" }, Valores(resposta, "Numero"));
         }
 
         [Fact]
@@ -159,7 +159,7 @@ namespace plugin_supernova_tangua.testes
             string resposta = Executa("ConsultarNfse");
 
             Assert.Equal("ConsultarNfseFaixaResposta", XDocument.Parse(resposta).Root.Name.LocalName);
-            Assert.Equal(new[] { DateTime.Now.Year + "1", "00001" }, Valores(resposta, "Numero"));
+            Assert.Equal(new[] { DateTime.Now.Year + "1", "00001", DateTime.Now.Year + "2", "00002" }, Valores(resposta, "Numero"));
         }
 
         [Fact]

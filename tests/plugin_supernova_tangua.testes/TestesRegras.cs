@@ -90,6 +90,8 @@ namespace plugin_supernova_tangua.testes
             nfse_supernova.tcInfDeclaracaoPrestacaoServico[] homologacao = Plugin.ConverteEnviarLoteRpsEnvio(lote).LoteRps.ListaRps.Select(r => r.InfDeclaracaoPrestacaoServico).ToArray();
             lote.Ambiente = "p";
             nfse_supernova.tcInfDeclaracaoPrestacaoServico producao = Plugin.ConverteEnviarLoteRpsEnvio(lote).LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico;
+            lote.EnviarLoteRpsEnvio.LoteRps.ListaRps[1].InfDeclaracaoPrestacaoServico.Tomador.Endereco = null;
+            nfse_supernova.tcDadosTomador semEndereco = Plugin.ConverteEnviarLoteRpsEnvio(lote).LoteRps.ListaRps[1].InfDeclaracaoPrestacaoServico.Tomador;
 
             Assert.Equal("00001", homologacao[0].Rps.IdentificacaoRps.Numero);
             Assert.Equal("0620150", homologacao[0].Servico.CodigoCnae);
@@ -98,6 +100,8 @@ namespace plugin_supernova_tangua.testes
             Assert.Equal("998877", homologacao[0].Tomador.IdentificacaoTomador.InscricaoMunicipal);
             Assert.Null(homologacao[1].Tomador.IdentificacaoTomador.InscricaoMunicipal);
             Assert.False(homologacao[0].Servico.ResponsavelRetencaoSpecified);
+            Assert.Null(semEndereco.Endereco);
+            Assert.Equal("12345678909", semEndereco.IdentificacaoTomador.CpfCnpj.Item);
             Assert.Equal(new[] { "frase-secreta", "senha123" }, new[] { producao.Prestador.FraseSecreta, producao.Prestador.Senha });
         }
 
@@ -145,18 +149,18 @@ namespace plugin_supernova_tangua.testes
         [Fact]
         public void ConverteRespostasTipadasDaSupernova()
         {
-            nfsetipos.ConsultarLoteRpsResposta lote = Plugin.ConverteConsultarLoteRpsResposta(Supernova<nfse_supernova.ConsultarLoteRpsResposta>("<r><Situacao>4</Situacao><ListaNfse><CompNfse>" + NFSE_SUPERNOVA + "</CompNfse></ListaNfse></r>"));
+            nfsetipos.ConsultarLoteRpsResposta lote = Plugin.ConverteConsultarLoteRpsResposta(Supernova<nfse_supernova.ConsultarLoteRpsResposta>("<r><Situacao>4</Situacao><ListaNfse><CompNfse>" + NFSE_SUPERNOVA + "</CompNfse><CompNfse>" + NFSE_SUPERNOVA.Replace("T7", "T8") + "</CompNfse></ListaNfse></r>"));
             nfsetipos.ConsultarNfseRpsResposta rps = Plugin.ConverteConsultarNfseRpsResposta(Supernova<nfse_supernova.ConsultarNfseRpsResposta>("<r><CompNfse>" + NFSE_SUPERNOVA + "</CompNfse></r>"));
-            nfsetipos.ConsultarNfseFaixaResposta faixa = Plugin.ConverteConsultarNfseResposta(Supernova<nfse_supernova.ConsultarNfseFaixaResposta>("<r><ListaNfse><CompNfse>" + NFSE_SUPERNOVA + "</CompNfse></ListaNfse></r>"));
+            nfsetipos.ConsultarNfseFaixaResposta faixa = Plugin.ConverteConsultarNfseResposta(Supernova<nfse_supernova.ConsultarNfseFaixaResposta>("<r><ListaNfse><CompNfse>" + NFSE_SUPERNOVA + "</CompNfse><CompNfse>" + NFSE_SUPERNOVA.Replace("T7", "T8") + "</CompNfse></ListaNfse></r>"));
             nfsetipos.ConsultarNfseRpsResposta erro = Plugin.ConverteConsultarNfseRpsResposta(Supernova<nfse_supernova.ConsultarNfseRpsResposta>("<r><ListaMensagemRetorno><MensagemRetorno><Codigo>E99 Falhou</Codigo><Mensagem></Mensagem></MensagemRetorno></ListaMensagemRetorno></r>"));
             nfsetipos.CancelarNfseResposta cancelamento = Plugin.ConverteCancelarNfseResposta(Supernova<nfse_supernova.CancelarNfseResposta>("<r><RetCancelamento><NfseCancelamento versao=\"2.01\"><Confirmacao><Pedido><InfPedidoCancelamento Id=\"c1\"><IdentificacaoNfse><Numero>T7</Numero>"
                 + "<CpfCnpj><Cnpj>" + CNPJ + "</Cnpj></CpfCnpj><InscricaoMunicipal>12345</InscricaoMunicipal><CodigoMunicipio>3305752</CodigoMunicipio></IdentificacaoNfse><CodigoCancelamento>1</CodigoCancelamento></InfPedidoCancelamento></Pedido>"
                 + "<DataHora>2026-12-10T11:00:00</DataHora></Confirmacao></NfseCancelamento></RetCancelamento></r>"));
 
             Assert.Equal(4, lote.Situacao);
-            Assert.Equal("07", ((nfsetipos.ConsultarLoteRpsRespostaListaNfse)lote.Item).CompNfse[0].Nfse.InfNfse.Numero);
+            Assert.Equal(new[] { "07", "08" }, ((nfsetipos.ConsultarLoteRpsRespostaListaNfse)lote.Item).CompNfse.Select(c => c.Nfse.InfNfse.Numero));
             Assert.Equal("AB12", ((nfsetipos.tcCompNfse)rps.Item).Nfse.InfNfse.CodigoVerificacao);
-            Assert.Equal("07", ((nfsetipos.ConsultarNfseFaixaRespostaListaNfse)faixa.Item).CompNfse[0].Nfse.InfNfse.Id);
+            Assert.Equal(new[] { "07", "08" }, ((nfsetipos.ConsultarNfseFaixaRespostaListaNfse)faixa.Item).CompNfse.Select(c => c.Nfse.InfNfse.Id));
             Assert.Equal("Falhou", ((nfsetipos.ListaMensagemRetorno)erro.Item).MensagemRetorno[0].Mensagem);
             nfsetipos.tcConfirmacaoCancelamento confirmacao = ((nfsetipos.RetCancelamento)cancelamento.Item).NfseCancelamento[0].Confirmacao;
             Assert.Equal(new[] { "7", CNPJ, "c1" }, new[] { confirmacao.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero, confirmacao.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item, confirmacao.Pedido.InfPedidoCancelamento.Id });

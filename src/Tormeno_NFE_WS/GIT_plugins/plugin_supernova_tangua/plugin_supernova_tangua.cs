@@ -139,7 +139,7 @@ namespace plugins
                 else if (list4Resp != null && list4Resp.Count > 0)
                 {
                     string msgretorno = "";
-                    foreach (XmlNode itmListaErros in list4Resp)
+                    foreach (XmlNode itmListaErros in docResp.GetElementsByTagName("MensagemRetorno", "*"))
                     {
                         msgretorno += "<MensagemRetorno>" + "<Codigo>" + itmListaErros.ChildNodes.Item(0).InnerText + "</Codigo>"
                                                           + "<Mensagem>" + itmListaErros.ChildNodes.Item(1).InnerText + "</Mensagem>"
@@ -317,7 +317,13 @@ namespace plugins
                 if (list41Resp != null && list41Resp.Count > 0 && nodeIdentifacaoRps.Count > 0)
                 {
                     resposta = "<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:schemaLocation=\"nfse.xsd\">"
-                             + "<Situacao>4</Situacao><ListaNfse>\n<CompNfse>"
+                             + "<Situacao>4</Situacao><ListaNfse>\n";
+                    foreach (XmlElement compNfse in docResp.GetElementsByTagName("CompNfse", "*"))
+                    {
+                        list41Resp = compNfse.GetElementsByTagName("Numero", "*");
+                        list42Resp = compNfse.GetElementsByTagName("DataEmissao", "*");
+                        list43Resp = compNfse.GetElementsByTagName("CodigoVerificacao", "*");
+                        resposta += "<CompNfse>"
                                 + "<Nfse>"
                                     + "<InfNfse>"
                                         + "<Numero>" + list41Resp[0].InnerText + "</Numero>"
@@ -335,7 +341,9 @@ namespace plugins
                                           + "</InfDeclaracaoPrestacaoServico></DeclaracaoPrestacaoServico>"
                                     + "</InfNfse>"
                                 + "</Nfse>"
-                            + "</CompNfse></ListaNfse>"
+                            + "</CompNfse>";
+                    }
+                    resposta += "</ListaNfse>"
                         + "</ConsultarLoteRpsResposta>";
                 }
                 else if (list44Resp != null && list44Resp.Count > 0)
@@ -801,7 +809,7 @@ namespace plugins
                             tomadorDest.IdentificacaoTomador.CpfCnpj.Item = tomadorOrig.IdentificacaoTomador.CpfCnpj.Item;
                         }
                         // Verifica se endereco eh diferente do prestador -> somente fora do municipio
-                        if (tomadorOrig.Endereco.CodigoMunicipio != orig.ComplementoLote.DadosPrestador.Endereco.CodigoMunicipio)
+                        if (tomadorOrig.Endereco != null && tomadorOrig.Endereco.CodigoMunicipio != orig.ComplementoLote.DadosPrestador.Endereco.CodigoMunicipio)
                         {
                             tomadorDest.IdentificacaoTomador.InscricaoMunicipal = tomadorOrig.IdentificacaoTomador.InscricaoMunicipal;
                         }
@@ -956,16 +964,19 @@ namespace plugins
             else if (orig.Item.GetType() == typeof(nfse_supernova.ConsultarLoteRpsRespostaListaNfse))
             {
                 dest.Item = new nfsetipos.ConsultarLoteRpsRespostaListaNfse();
-                nfsetipos.tcCompNfse[] dest1 = new nfsetipos.tcCompNfse[1];
-                dest1[0] = new nfsetipos.tcCompNfse();
+                nfsetipos.tcCompNfse[] dest1 = new nfsetipos.tcCompNfse[((nfse_supernova.ConsultarLoteRpsRespostaListaNfse)orig.Item).CompNfse.Length];
+                for (int i = 0; i < dest1.Length; i++)
+                {
+                    dest1[i] = new nfsetipos.tcCompNfse();
 
-                nfse_supernova.ConsultarLoteRpsRespostaListaNfse orig1 = (nfse_supernova.ConsultarLoteRpsRespostaListaNfse)orig.Item;
-                dest1[0].Nfse = new nfsetipos.tcNfse();
-                dest1[0].Nfse.versao = "2.00";
-                dest1[0].Nfse.InfNfse = new nfsetipos.tcInfNfse();
-                nfse_supernova.tcInfNfse origNfse = orig1.CompNfse[0].Nfse.InfNfse;
-                nfsetipos.tcInfNfse destNfse = dest1[0].Nfse.InfNfse;
-                ConverteNfse(origNfse, destNfse);
+                    nfse_supernova.ConsultarLoteRpsRespostaListaNfse orig1 = (nfse_supernova.ConsultarLoteRpsRespostaListaNfse)orig.Item;
+                    dest1[i].Nfse = new nfsetipos.tcNfse();
+                    dest1[i].Nfse.versao = "2.00";
+                    dest1[i].Nfse.InfNfse = new nfsetipos.tcInfNfse();
+                    nfse_supernova.tcInfNfse origNfse = orig1.CompNfse[i].Nfse.InfNfse;
+                    nfsetipos.tcInfNfse destNfse = dest1[i].Nfse.InfNfse;
+                    ConverteNfse(origNfse, destNfse);
+                }
                 ((nfsetipos.ConsultarLoteRpsRespostaListaNfse)dest.Item).
                 CompNfse = dest1;
             }
@@ -1055,17 +1066,20 @@ namespace plugins
             {
                 dest.Item = new nfsetipos.ConsultarNfseFaixaRespostaListaNfse();
 
-                nfsetipos.tcCompNfse[] dest1 = new nfsetipos.tcCompNfse[1];
-                dest1[0] = new nfsetipos.tcCompNfse();
+                nfsetipos.tcCompNfse[] dest1 = new nfsetipos.tcCompNfse[((nfse_supernova.ConsultarNfseFaixaRespostaListaNfse)orig.Item).CompNfse.Length];
+                for (int i = 0; i < dest1.Length; i++)
+                {
+                    dest1[i] = new nfsetipos.tcCompNfse();
 
-                nfse_supernova.ConsultarNfseFaixaRespostaListaNfse orig1 = (nfse_supernova.ConsultarNfseFaixaRespostaListaNfse)orig.Item;
-                dest1[0].Nfse = new nfsetipos.tcNfse();
-                dest1[0].Nfse.versao = "2.00";
-                dest1[0].Nfse.InfNfse = new nfsetipos.tcInfNfse();
-                nfse_supernova.tcInfNfse origNfse = orig1.CompNfse[0].Nfse.InfNfse;
-                nfsetipos.tcInfNfse destNfse = dest1[0].Nfse.InfNfse;
+                    nfse_supernova.ConsultarNfseFaixaRespostaListaNfse orig1 = (nfse_supernova.ConsultarNfseFaixaRespostaListaNfse)orig.Item;
+                    dest1[i].Nfse = new nfsetipos.tcNfse();
+                    dest1[i].Nfse.versao = "2.00";
+                    dest1[i].Nfse.InfNfse = new nfsetipos.tcInfNfse();
+                    nfse_supernova.tcInfNfse origNfse = orig1.CompNfse[i].Nfse.InfNfse;
+                    nfsetipos.tcInfNfse destNfse = dest1[i].Nfse.InfNfse;
 
-                ConverteNfse(origNfse, destNfse);
+                    ConverteNfse(origNfse, destNfse);
+                }
 
                 ((nfsetipos.ConsultarNfseFaixaRespostaListaNfse)dest.Item).
                 CompNfse = dest1;
@@ -1497,6 +1511,16 @@ namespace plugins
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.LoadXml(respPrefeitura);
+
+            // Resposta com varias notas: monta cada CompNfse
+            XmlNodeList notas = doc.GetElementsByTagName("CompNfse", "*");
+            if (notas.Count > 1)
+            {
+                string todas = "";
+                foreach (XmlNode nota in notas)
+                    todas += MontaCompNfse(nota.OuterXml, cnpj);
+                return todas;
+            }
 
             XmlNodeList list1Resp = doc.GetElementsByTagName("Numero", "*");
             XmlNodeList list2Resp = doc.GetElementsByTagName("CodigoVerificacao", "*");
