@@ -114,8 +114,6 @@ namespace plugins
             XmlNodeList list2Resp = null;
             XmlNodeList list3Resp = null;
             XmlNodeList list4Resp = null;
-            XmlNodeList list5Resp = null;
-            XmlNodeList list6Resp = null;
 
             try
             {
@@ -124,9 +122,6 @@ namespace plugins
                 list2Resp = docResp.GetElementsByTagName("NumeroLote", "*");
                 list3Resp = docResp.GetElementsByTagName("DataRecebimento", "*");
                 list4Resp = docResp.GetElementsByTagName("ListaMensagemRetorno", "*");
-
-                list5Resp = docResp.GetElementsByTagName("Codigo", "*");
-                list6Resp = docResp.GetElementsByTagName("Mensagem", "*");
 
                 if (list1Resp != null && list1Resp.Count > 0)
                 {
@@ -297,8 +292,6 @@ namespace plugins
             XmlNodeList list42Resp = null;
             XmlNodeList list43Resp = null;
             XmlNodeList list44Resp = null;
-            XmlNodeList list5Resp = null;
-            XmlNodeList list6Resp = null;
             XmlNodeList nodeIdentifacaoRps = null;
 
             try
@@ -310,9 +303,7 @@ namespace plugins
                 list41Resp = docResp.GetElementsByTagName("Numero", "*");
                 list42Resp = docResp.GetElementsByTagName("DataEmissao", "*");
                 list43Resp = docResp.GetElementsByTagName("CodigoVerificacao", "*");
-                list44Resp = docResp.GetElementsByTagName("ListaMensagemRetorno", "*"); ;
-                list5Resp = docResp.GetElementsByTagName("Codigo", "*");
-                list6Resp = docResp.GetElementsByTagName("Mensagem", "*"); ;
+                list44Resp = docResp.GetElementsByTagName("ListaMensagemRetorno", "*");
 
                 if (list41Resp != null && list41Resp.Count > 0 && nodeIdentifacaoRps.Count > 0)
                 {
@@ -424,7 +415,7 @@ namespace plugins
             Log.WriteLine("RESPOSTA\r\n" + respPref);
 
             // faz bypass do namespace da tag principal - deixar o xml o mais próximo do anterior
-            respPref = respPref.Replace("<ConsultarNfseRpsResposta xmlns:ns2=\"http://www.w3.org/2000/09/xmldsig#\" xmlns:ns3=\"http://www.abrasf.org.br/nfse.xsd\">", "<ConsultarNfseRpsResposta>"); ;
+            respPref = respPref.Replace("<ConsultarNfseRpsResposta xmlns:ns2=\"http://www.w3.org/2000/09/xmldsig#\" xmlns:ns3=\"http://www.abrasf.org.br/nfse.xsd\">", "<ConsultarNfseRpsResposta>");
             // Tanguá envia a nota completa ao invés da nota reduzida
             if (respPref.Contains("<DeclaracaoPrestacaoServico><Rps"))
             {
@@ -440,9 +431,6 @@ namespace plugins
             Log.WriteLine("RESPOSTA Alterada\r\n" + respPref);
 
             // Converte RESPOSTA
-            doc = new XmlDocument();
-            doc.XmlResolver = null;
-            doc.LoadXml(respPref);
             XmlDocument docResp = new XmlDocument();
             docResp.XmlResolver = null;
             docResp.LoadXml(respPref);
@@ -1425,7 +1413,6 @@ namespace plugins
 
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
-                XmlNodeList list1Resp = null;
                 XmlNodeList list2Resp = null;
                 XmlNodeList list3Resp = null;
 
@@ -1439,7 +1426,6 @@ namespace plugins
                     doc.LoadXml(respPref);
                 }
 
-                list1Resp = doc.GetElementsByTagName("Numero", "*");
                 list2Resp = doc.GetElementsByTagName("ListaMensagemRetorno", "*");
                 list3Resp = doc.GetElementsByTagName("MensagemRetorno", "*");
 
