@@ -1237,7 +1237,7 @@ namespace plugins
                 nfseDest.EnderecoPrestadorServico.CodigoMunicipioSpecified = nfseOrig.PrestadorServico.Endereco.CodigoMunicipioSpecified;
                 nfseDest.EnderecoPrestadorServico.CodigoMunicipio = nfseOrig.PrestadorServico.Endereco.CodigoMunicipio;
                 nfseDest.EnderecoPrestadorServico.Uf = nfseOrig.PrestadorServico.Endereco.Uf;
-                nfseDest.EnderecoPrestadorServico.CodigoPais = (nfseOrig.PrestadorServico.Endereco.CodigoPais);
+                nfseDest.EnderecoPrestadorServico.CodigoPais = nfseOrig.PrestadorServico.Endereco.CodigoPais;
                 nfseDest.EnderecoPrestadorServico.CodigoPaisSpecified = nfseOrig.PrestadorServico.Endereco.CodigoPaisSpecified;
                 nfseDest.EnderecoPrestadorServico.Cep = nfseOrig.PrestadorServico.Endereco.Cep;
             }
@@ -1313,7 +1313,7 @@ namespace plugins
                     destSer.ResponsavelRetencao = origSer.ResponsavelRetencao;
                     destSer.ItemListaServico = origSer.ItemListaServico;
                     destSer.CodigoCnaeSpecified = origSer.CodigoCnaeSpecified;
-                    destSer.CodigoCnae = (System.Convert.ToInt32(origSer.CodigoCnae));
+                    destSer.CodigoCnae = System.Convert.ToInt32(origSer.CodigoCnae);
                     destSer.CodigoTributacaoMunicipio = origSer.CodigoTributacaoMunicipio;
                     destSer.Discriminacao = origSer.Discriminacao;
                     destSer.CodigoMunicipio = origSer.CodigoMunicipio;
