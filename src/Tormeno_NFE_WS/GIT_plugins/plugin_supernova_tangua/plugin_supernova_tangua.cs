@@ -301,8 +301,6 @@ namespace plugins
 
                 nodeIdentifacaoRps = docResp.GetElementsByTagName("IdentificacaoRps", "*");
                 list41Resp = docResp.GetElementsByTagName("Numero", "*");
-                list42Resp = docResp.GetElementsByTagName("DataEmissao", "*");
-                list43Resp = docResp.GetElementsByTagName("CodigoVerificacao", "*");
                 list44Resp = docResp.GetElementsByTagName("ListaMensagemRetorno", "*");
 
                 if (list41Resp != null && list41Resp.Count > 0 && nodeIdentifacaoRps.Count > 0)
