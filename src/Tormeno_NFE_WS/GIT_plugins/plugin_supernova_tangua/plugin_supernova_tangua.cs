@@ -950,12 +950,12 @@ namespace plugins
             else if (orig.Item.GetType() == typeof(nfse_supernova.ConsultarLoteRpsRespostaListaNfse))
             {
                 dest.Item = new nfsetipos.ConsultarLoteRpsRespostaListaNfse();
-                nfsetipos.tcCompNfse[] dest1 = new nfsetipos.tcCompNfse[((nfse_supernova.ConsultarLoteRpsRespostaListaNfse)orig.Item).CompNfse.Length];
+                nfse_supernova.ConsultarLoteRpsRespostaListaNfse orig1 = (nfse_supernova.ConsultarLoteRpsRespostaListaNfse)orig.Item;
+                nfsetipos.tcCompNfse[] dest1 = new nfsetipos.tcCompNfse[orig1.CompNfse.Length];
                 for (int i = 0; i < dest1.Length; i++)
                 {
                     dest1[i] = new nfsetipos.tcCompNfse();
 
-                    nfse_supernova.ConsultarLoteRpsRespostaListaNfse orig1 = (nfse_supernova.ConsultarLoteRpsRespostaListaNfse)orig.Item;
                     dest1[i].Nfse = new nfsetipos.tcNfse();
                     dest1[i].Nfse.versao = "2.00";
                     dest1[i].Nfse.InfNfse = new nfsetipos.tcInfNfse();
@@ -1052,12 +1052,12 @@ namespace plugins
             {
                 dest.Item = new nfsetipos.ConsultarNfseFaixaRespostaListaNfse();
 
-                nfsetipos.tcCompNfse[] dest1 = new nfsetipos.tcCompNfse[((nfse_supernova.ConsultarNfseFaixaRespostaListaNfse)orig.Item).CompNfse.Length];
+                nfse_supernova.ConsultarNfseFaixaRespostaListaNfse orig1 = (nfse_supernova.ConsultarNfseFaixaRespostaListaNfse)orig.Item;
+                nfsetipos.tcCompNfse[] dest1 = new nfsetipos.tcCompNfse[orig1.CompNfse.Length];
                 for (int i = 0; i < dest1.Length; i++)
                 {
                     dest1[i] = new nfsetipos.tcCompNfse();
 
-                    nfse_supernova.ConsultarNfseFaixaRespostaListaNfse orig1 = (nfse_supernova.ConsultarNfseFaixaRespostaListaNfse)orig.Item;
                     dest1[i].Nfse = new nfsetipos.tcNfse();
                     dest1[i].Nfse.versao = "2.00";
                     dest1[i].Nfse.InfNfse = new nfsetipos.tcInfNfse();
